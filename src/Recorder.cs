@@ -72,7 +72,7 @@ namespace SequencerDemo
                     time += delay * viertel / 20 / mv;
 			        // Each full 256-unit block is written as 0, so a 0 here stands for 256. For
 			        // example, 600 becomes 0, 0, 88.
-			        for (; delay > 256; delay -= 256)
+			        for (; delay >= 256; delay -= 256)
 			        {
 			            result += "TONE, " + note.note + ", 0, ";
                         num_deb++;
@@ -102,7 +102,7 @@ namespace SequencerDemo
             if (delay == 0)
                 return result;
 
-			for (; delay > 256; delay -= 256)
+			for (; delay >= 256; delay -= 256)
 				result += "DELAY, 0, ";
 
 			if (delay != 0)

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -43,6 +45,22 @@ namespace SequencerDemo
 			Assert.True(match.Success);
 			Assert.InRange(int.Parse(match.Groups[2].Value), 1, 256);
 			Assert.InRange(int.Parse(match.Groups[4].Value), 1, 256);
+		}
+
+		[Fact]
+		public void ExactMultiplesOf256UnitsAreWrittenAsZeroBlocksOnly()
+		{
+			// 2000000 ticks are 256 units. No timer hits that exactly, so the voice is filled by hand.
+			var channel = new Channel();
+			channel.AddNote(60, 0);
+			channel.NoteOff(60, 2000000);
+			channel.AddNote(62, 4000000);
+			channel.NoteOff(62, 8000000);
+			var recorder = new Recorder();
+			var channels = (List<Channel>)typeof(Recorder).GetField("channels", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(recorder);
+			channels.Add(channel);
+
+			Assert.Contains("S0:\r\n.db TONE, 60, 0, DELAY, 0, TONE, 62, 0, TONE, 62, 0, END\r\n", recorder.GetString());
 		}
 
 		[Fact]
